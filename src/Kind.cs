@@ -1,0 +1,3 @@
+namespace CrewAwards;
+
+internal enum Kind { Main, Praise, Neutral, Joke }
