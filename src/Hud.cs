@@ -17,7 +17,7 @@ internal static class Hud
 
     // the picture on a tinted frame: 560 wide in the top-right corner, or 1100 wide centred
     // over the backdrop; the height follows the picture's aspect.
-    internal static void Show(Texture tex, bool centred)
+    internal static void Show(Texture tex, bool centred = false)
     {
         if (tex == null) return;
         if (!_go) Build();

@@ -150,7 +150,7 @@ internal static class TerminalCommand
         if (arg == "debug") return DebugText() + "\n";
         if (arg == "all")
         {
-            var log = Net.HistoryText;
+            var log = Xmas.History(Net.HistoryText);
             return "CREW AWARDS: THIS RUN\n\n" + (string.IsNullOrEmpty(log)
                    ? "No quota has closed yet this run.\n"
                    : log.Replace("\n", "\n\n") + "\n")

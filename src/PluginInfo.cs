@@ -6,5 +6,5 @@ public static class PluginInfo
 {
     public const string Guid = "zenlebex.lethalcompany.crewawards";
     public const string Name = "CrewAwards";
-    public const string Version = "0.1.0";
+    public const string Version = "0.1.6";
 }

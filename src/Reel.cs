@@ -89,6 +89,12 @@ internal static class Reel
         _st = r.Final ? St.WaitFired : St.WaitScreen; _t0 = Time.realtimeSinceStartup;
     }
 
+    // The slide on screen, shown again: a switch of the Christmas mode shows at once.
+    internal static void Refresh()
+    {
+        if (Showing != null) Show(Slide);
+    }
+
     internal static void Stop()
     {
         if (Place == Where.Monitor) Restore();
@@ -163,7 +169,7 @@ internal static class Reel
                 if (slide != Slide)
                 {
                     Show(slide);
-                    if (slide > 0) Sound.Ding(Place == Where.Monitor);
+                    if (slide > 0) Sound.Between(Place == Where.Monitor);
                 }
                 break;
             case St.WaitFired:
@@ -263,7 +269,7 @@ internal static class Reel
         {
             var p = r.Picks[slide];
             _icon.texture = Icons.Get(p.Def.Icon);
-            _title.text = r.Solo ? "YOUR BEST: " + p.Def.Title.ToUpperInvariant() : p.Def.Title.ToUpperInvariant();
+            _title.text = r.Solo ? "YOUR BEST: " + Xmas.Title(p.Def) : Xmas.Title(p.Def);
             _name.text = p.NameText;
             _stat.text = p.Def.Line(p.Value);
             _foot.text = $"{(r.Days == 1 ? "1 day" : $"Days 1-{r.Days}")}  -  {r.Crew} crew";
@@ -283,7 +289,7 @@ internal static class Reel
                 if (i >= n) continue;
                 var p = r.Picks[i];
                 c.icon.texture = Icons.Get(p.Def.Icon);
-                c.title.text = p.Def.Title.ToUpperInvariant();
+                c.title.text = Xmas.Title(p.Def);
                 c.name.text = p.NameText;
                 c.stat.text = p.Def.Line(p.Value);
             }
@@ -375,7 +381,11 @@ internal static class Reel
         scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
         scaler.referenceResolution = new(1280, 720);
         scaler.matchWidthOrHeight = 0f;
-        var t = go.transform;
+        // The page sits under one stretched content object, which the Christmas layers go around.
+        var content = new GameObject("Content", typeof(RectTransform)) { layer = Layer };
+        content.transform.SetParent(go.transform, false);
+        Stretch((RectTransform)content.transform);
+        var t = content.transform;
         var font = Font();
 
         // Header: the page on the left, the quota on the right.
@@ -436,6 +446,8 @@ internal static class Reel
         raw.raycastTarget = false;
 
         SetLayer(_root.transform);
+        Xmas.OnUi((RectTransform)t, w, h);
+        Xmas.Dress();
         return true;
     }
 
