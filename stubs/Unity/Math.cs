@@ -219,14 +219,11 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // the one table of layer names, by layer number
+        // the one table of layer names, by layer number: Unity's own first, then the names src asks for
         private static readonly string[] Names =
         {
-            "Default", "TransparentFX", "Ignore Raycast", "Player", "Water", "UI", "Props", "HelmetVisor", "Room",
-            "InteractableObject", "Foliage", "Colliders", "PhysicsObject", "Triggers", "MapRadar", "NavigationSurface",
-            "RoomLight", "Anomaly", "LineOfSight", "Enemies", "PlayerRagdoll", "MapHazards", "ScanNode",
-            "EnemiesNotRendered", "MiscLevelGeometry", "Terrain", "PlaceableShipObjects", "PlacementBlocker", "Railing",
-            "DecalStickableSurface", "Vehicle",
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
+            "Room", "Colliders", "InteractableObject", "PlaceableShipObjects", "Props", "Railing",
         };
 
         public static int GetMask(params string[] layerNames)
