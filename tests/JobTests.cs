@@ -238,7 +238,7 @@ public class JobTests
         Assert.False(Hud.Showing);
         ship.Frames(0.4f);
         Assert.True(Hud.Showing && Hud.Centred);
-        Assert.StartsWith("FINAL AWARDS", Shown("Canvas", "HeaderL") ?? Shown("Content", "HeaderL"));
+        Assert.StartsWith("FINAL AWARDS", Shown("Content", "HeaderL"));
         ship.Hud.ShowPlayersFiredScreen(false);
         ship.Day();
         ship.MeetQuota(0);

@@ -245,8 +245,6 @@ namespace UnityEngine
 
         private static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);

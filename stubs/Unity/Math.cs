@@ -85,16 +85,6 @@ namespace UnityEngine
             return n > 0 ? new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n) : identity;
         }
 
-        // degrees; z first, then x, then y, about the world axes
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            const float k = (float)(Math.PI / 360);
-            var qx = new Quaternion((float)Math.Sin(x * k), 0, 0, (float)Math.Cos(x * k));
-            var qy = new Quaternion(0, (float)Math.Sin(y * k), 0, (float)Math.Cos(y * k));
-            var qz = new Quaternion(0, 0, (float)Math.Sin(z * k), (float)Math.Cos(z * k));
-            return qy * qx * qz;
-        }
-
         // the rotation taking +z to forward and +y as near to upwards as it can
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {

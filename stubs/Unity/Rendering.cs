@@ -40,7 +40,6 @@ namespace UnityEngine
     {
         private readonly Color[] _pixels;
         private readonly TextureFormat _format;
-        private byte[] _raw;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
@@ -65,21 +64,16 @@ namespace UnityEngine
             for (int i = 0; i < _pixels.Length && i < colors.Length; i++) _pixels[i] = Color.From(colors[i]);
         }
 
-        public Color32[] GetPixels32() => _pixels.Select(c => (Color32)c).ToArray();
-
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         public void ReadPixels(Rect source, int destX, int destY) { }
 
         public void LoadRawTextureData(byte[] data)
         {
-            _raw = (byte[])data.Clone();
             if (_format == TextureFormat.RGBA32)
                 for (int i = 0; i < _pixels.Length && i * 4 + 3 < data.Length; i++)
                     _pixels[i] = Color.From(new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]));
         }
-
-        public byte[] GetRawTextureData() => _raw;
     }
 
     public sealed class RenderTexture : Texture
@@ -132,9 +126,7 @@ namespace UnityEngine
         public string[] GetTexturePropertyNames() => _textures.Keys.ToArray();
         public Texture GetTexture(string name) => _textures.TryGetValue(name, out var t) ? t : null;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
-        public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out var f) ? f : 0f;
         public void SetFloat(string name, float value) => _floats[name] = value;
         public bool HasProperty(string name) => _textures.ContainsKey(name) || _colors.ContainsKey(name) || _floats.ContainsKey(name);
     }
