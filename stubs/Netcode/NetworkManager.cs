@@ -39,14 +39,6 @@ public class NetworkManager : MonoBehaviour
         CustomMessagingManager = new CustomMessagingManager();
     }
 
-    public void Shutdown()
-    {
-        _clients.Clear();
-        IsListening = false;
-        IsServer = false;
-        CustomMessagingManager = null;
-    }
-
     // Stand-in only: a remote machine with this client id joins.
     public void ConnectClient(ulong id)
     {
