@@ -1,4 +1,5 @@
 // One test a job of ../shared/JOBS.md, through CrewAwards as the mod loader loads it and the game calls it.
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -334,7 +335,7 @@ public class JobTests
         MenuApi.Set("Crew Awards", "Reel delay (s)", 90);
         MenuApi.Set("Crew Awards", "Sound volume", 0.25f);
         Assert.Equal((60f, 0.25f), (Plugin.ReelDelay.Value, Plugin.SoundVolume.Value));
-        Assert.Equal("Christmas mode: Auto (on)", MenuApi.Press("Crew Awards", "Christmas mode"));
+        Assert.Equal("Christmas mode: Auto (" + (DateTime.Now.Month == 12 ? "on" : "off") + ")", MenuApi.Press("Crew Awards", "Christmas mode"));
     }
 
     [Fact]
@@ -344,7 +345,7 @@ public class JobTests
         int changes = 0;
         void Count(bool on) => changes++;
         Plugin.Christmas.Changed += Count;
-        Assert.Equal("Christmas mode: Auto (on)", MenuApi.Press("Crew Awards", "Christmas mode"));
+        Assert.Equal("Christmas mode: Auto (" + (DateTime.Now.Month == 12 ? "on" : "off") + ")", MenuApi.Press("Crew Awards", "Christmas mode"));
         Assert.Equal("Christmas mode: On (on)", MenuApi.Press("Crew Awards", "Christmas mode"));
         Plugin.Christmas.Changed -= Count;
         Assert.Equal(1, changes);
