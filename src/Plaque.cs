@@ -190,7 +190,8 @@ namespace CrewAwards
         internal static void Remove()
         {
             _stage = 0;
-            if (Current != null) UnityEngine.Object.Destroy(Current);
+            // The two materials made in Build go with the plaque.
+            if (Current != null) { foreach (var mr in Current.GetComponentsInChildren<MeshRenderer>()) UnityEngine.Object.Destroy(mr.sharedMaterial); UnityEngine.Object.Destroy(Current); }
             Current = null; Name = ""; Where = ""; _shownKey = null; _shownR = null;
         }
 

@@ -76,7 +76,7 @@ internal sealed class QuotaTally
         var sb = new StringBuilder();
         // The header is CA and the version, then the index, the days and the closed text,
         // separated by bars, for example CA1|2|3|text.
-        sb.Append("CA").Append(Version).Append('|').Append(QuotaIndex).Append('|').Append(Days).Append('|').Append(Closed).Append('\n');
+        sb.Append("CA").Append(Version).Append('|').Append(QuotaIndex).Append('|').Append(Days).Append('|').Append(Clean(Closed)).Append('\n');
         // Rows are sorted by key with ordinal comparison, so the same tally always produces the
         // same text.
         foreach (var e in Entries.Values.OrderBy(x => x.Key, StringComparer.Ordinal))

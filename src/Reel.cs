@@ -455,6 +455,7 @@ internal static class Reel
     {
         if (ms == null || ms.mesh == null || ms.onScreenMat == null || Rt == null) return false;
         if (_mat != null && _matFor == ms) return true;
+        if (_mat != null) Object.Destroy(_mat);
         _mat = new(ms.onScreenMat) { name = "CrewAwards.ReelScreen" };
         _matFor = ms;
         // Every texture property of the screen material that holds a render texture gets ours; if none does, the main texture.

@@ -174,10 +174,10 @@ namespace CrewAwards
         static void Line(float[] px, int w, int h, float x0, float y0, float x1, float y1, float half, float[] c, float lum, float alpha)
         {
             float dx = x1 - x0, dy = y1 - y0, len2 = dx * dx + dy * dy;
-            // Only a box around the segment is visited, padded by two pixels and clamped to the
-            // image.
-            int x0p = Math.Max(0, (int)(Math.Min(x0, x1) - 2)), x1p = Math.Min(w - 1, (int)(Math.Max(x0, x1) + 2));
-            int y0p = Math.Max(0, (int)(Math.Min(y0, y1) - 2)), y1p = Math.Min(h - 1, (int)(Math.Max(y0, y1) + 2));
+            // Only a box around the segment is visited, padded by the half-width and two pixels and
+            // clamped to the image.
+            int x0p = Math.Max(0, (int)(Math.Min(x0, x1) - half - 2)), x1p = Math.Min(w - 1, (int)(Math.Max(x0, x1) + half + 2));
+            int y0p = Math.Max(0, (int)(Math.Min(y0, y1) - half - 2)), y1p = Math.Min(h - 1, (int)(Math.Max(y0, y1) + half + 2));
 
             for (int y = y0p; y <= y1p; ++y)
                 for (int x = x0p; x <= x1p; ++x)
@@ -198,9 +198,9 @@ namespace CrewAwards
         }
         static void Ball(float[] px, int w, int h, float cx, float cy, float r, float[] c)
         {
-            // The box reaches four pixels past the radius so that it covers the dark halo.
-            for (int y = Math.Max(0, (int)(cy - r - 4)); y <= Math.Min(h - 1, (int)(cy + r + 4)); ++y)
-                for (int x = Math.Max(0, (int)(cx - r - 4)); x <= Math.Min(w - 1, (int)(cx + r + 4)); ++x)
+            // The box reaches four pixels past the dark halo, which ends at 1.25 times the radius.
+            for (int y = Math.Max(0, (int)(cy - r * 1.25f - 4)); y <= Math.Min(h - 1, (int)(cy + r * 1.25f + 4)); ++y)
+                for (int x = Math.Max(0, (int)(cx - r * 1.25f - 4)); x <= Math.Min(w - 1, (int)(cx + r * 1.25f + 4)); ++x)
                 {
                     float nx = (x + .5f - cx) / r, ny = (y + .5f - cy) / r;
                     float dd = (float)Math.Sqrt(nx * nx + ny * ny);
