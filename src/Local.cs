@@ -56,20 +56,20 @@ internal static class Local
 	/// </summary>
 	internal static void OnDamaged(PlayerControllerB p, int before)
 	{
-		if (!(p == null) && !(p != Me))
+		if (p != null && p == Me)
 		{
-			int num = Math.Max(0, p.health);
+			int after = Math.Max(0, p.health);
 			if (p.isPlayerDead)
 			{
-				num = 0;
+				after = 0;
 			}
-			int num2 = before - num;
-			if (num2 > 0)
+			int lost = before - after;
+			if (lost > 0)
 			{
-				Day[Stat.Damage] += num2;
-				if (before >= 20f && num < 20f && num > 0 && !p.isPlayerDead && _shaveAt < 0f)
+				Day[Stat.Damage] += lost;
+				if (before >= ShaveHp && after < ShaveHp && after > 0 && !p.isPlayerDead && _shaveAt < 0f)
 				{
-					_shaveAt = UnityEngine.Time.time;
+					_shaveAt = Time.time;
 				}
 			}
 		}
@@ -87,14 +87,14 @@ internal static class Local
 	internal static void Tick()
 	{
 		PlayerControllerB me = Me;
-		StartOfRound instance = StartOfRound.Instance;
-		if (me == null || instance == null)
+		StartOfRound s = StartOfRound.Instance;
+		if (me == null || s == null)
 		{
 			_hadPos = false;
 			return;
 		}
-		float deltaTime = UnityEngine.Time.deltaTime;
-		bool flag = me.isPlayerControlled && !me.isPlayerDead;
+		float deltaTime = Time.deltaTime;
+		bool alive = me.isPlayerControlled && !me.isPlayerDead;
 		// A pending shave counts once the player has stayed alive for 5 s. Death cancels it.
 		if (_shaveAt >= 0f)
 		{
@@ -102,48 +102,48 @@ internal static class Local
 			{
 				_shaveAt = -1f;
 			}
-			else if (UnityEngine.Time.time - _shaveAt >= 5f)
+			else if (Time.time - _shaveAt >= Host.CloseShaveConfirm)
 			{
 				Day[Stat.CloseShaves] += 1.0;
 				_shaveAt = -1f;
 				Host.Log("close shave");
 			}
 		}
-		bool flag2 = instance.shipHasLanded && !instance.inShipPhase;
+		bool onMoon = s.shipHasLanded && !s.inShipPhase;
 		Vector3 position = me.transform.position;
 		// Only horizontal movement is counted. Steps of 1.5 units or more in one frame are
 		// dropped. The position is stored every frame even when nothing is counted, so resuming
 		// later does not add the gap.
-		if (flag2 && flag && !me.inVehicleAnimation && _hadPos)
+		if (onMoon && alive && !me.inVehicleAnimation && _hadPos)
 		{
-			Vector3 vector = position - _lastPos;
-			vector.y = 0f;
-			float magnitude = vector.magnitude;
-			if (magnitude < 1.5f)
+			Vector3 step = position - _lastPos;
+			step.y = 0f;
+			float walked = step.magnitude;
+			if (walked < 1.5f)
 			{
-				Day[Stat.Distance] += magnitude;
+				Day[Stat.Distance] += walked;
 			}
 		}
 		_lastPos = position;
 		_hadPos = true;
-		if (flag2 && flag && me.isInHangarShipRoom)
+		if (onMoon && alive && me.isInHangarShipRoom)
 		{
 			Day[Stat.ShipTime] += deltaTime;
 		}
-		if (UnityEngine.Time.time >= _nextDark)
+		if (Time.time >= _nextDark)
 		{
-			_nextDark = UnityEngine.Time.time + 0.5f;
+			_nextDark = Time.time + 0.5f;
 			// Each sample starts as not dark. Darkness requires being alive inside the facility
 			// after landing, with neither a personal light nor a visible facility light.
 			LastDark = false;
-			if (flag2 && flag && me.isInsideFactory)
+			if (onMoon && alive && me.isInsideFactory)
 			{
 				LastOwnLight = HasOwnLight(me);
 				LastNearLight = !LastOwnLight && NearFacilityLight(me);
 				LastDark = !LastOwnLight && !LastNearLight;
 			}
 		}
-		if (LastDark && flag2 && flag && me.isInsideFactory)
+		if (LastDark && onMoon && alive && me.isInsideFactory)
 		{
 			Day[Stat.DarkTime] += deltaTime;
 		}
@@ -158,9 +158,9 @@ internal static class Local
 		// A flashlight counts from any slot, not just the held one, when it is in use.
 		if (me.ItemSlots != null)
 		{
-			foreach (GrabbableObject itemSlot in me.ItemSlots)
+			foreach (GrabbableObject item in me.ItemSlots)
 			{
-				if (itemSlot is FlashlightItem { isBeingUsed: true })
+				if (item is FlashlightItem { isBeingUsed: true })
 				{
 					return true;
 				}
@@ -171,29 +171,29 @@ internal static class Local
 
 	private static bool NearFacilityLight(PlayerControllerB me)
 	{
-		RoundManager instance = RoundManager.Instance;
-		if (instance == null || instance.allPoweredLights == null)
+		RoundManager rm = RoundManager.Instance;
+		if (rm == null || rm.allPoweredLights == null)
 		{
 			return false;
 		}
 		// Checks from the camera, or from 1.6 units above the feet when there is no camera.
-		Vector3 vector = ((me.gameplayCamera != null) ? me.gameplayCamera.transform.position : (me.transform.position + Vector3.up * 1.6f));
+		Vector3 eye = ((me.gameplayCamera != null) ? me.gameplayCamera.transform.position : (me.transform.position + Vector3.up * 1.6f));
 		int mask = StartOfRound.Instance.collidersAndRoomMaskAndDefault;
-		foreach (Light light in instance.allPoweredLights)
+		foreach (Light light in rm.allPoweredLights)
 		{
-			if (!(light == null) && light.isActiveAndEnabled && !(light.intensity <= 0.01f))
+			if (light != null && light.isActiveAndEnabled && !(light.intensity <= 0.01f))
 			{
 				Vector3 position = light.transform.position;
 				// Lights count within their range, capped at 12 units.
-				float num = Mathf.Min(light.range, 12f);
-				float num2 = Vector3.Distance(vector, position);
-				if (!(num2 > num))
+				float range = Mathf.Min(light.range, 12f);
+				float dist = Vector3.Distance(eye, position);
+				if (!(dist > range))
 				{
 					// Casts to a point just short of the light (0.5 units, or half the distance
 					// when closer), so the light's own fixture does not block the line. For a
 					// light 4 units away, the cast ends 3.5 units from the eye.
-					Vector3 p = position + (vector - position).normalized * Mathf.Min(0.5f, num2 * 0.5f);
-					if (!Physics.Linecast(vector, p, mask, QueryTriggerInteraction.Ignore))
+					Vector3 p = position + (eye - position).normalized * Mathf.Min(0.5f, dist * 0.5f);
+					if (!Physics.Linecast(eye, p, mask, QueryTriggerInteraction.Ignore))
 					{
 						return true;
 					}
