@@ -25,12 +25,12 @@ internal static class MenuHooks
 	{
 		// Blocked runs first, so Demo is only reached once StartOfRound and the local player
 		// exist.
-		MenuApi.Button("Crew Awards", "Play test reel", () =>
+		MenuApi.Button(Tab, "Play test reel", () =>
 		{
 			Reel.PlayNow(Demo());
 			return "played a test awards reel";
 		}, refresh: false, leftOrEither: false, Blocked, "made-up awards with the crew's names, on the ship monitor (or your HUD); only you see it");
-		MenuApi.Button("Crew Awards", "Replay last quota's awards", () =>
+		MenuApi.Button(Tab, "Replay last quota's awards", () =>
 		{
 			Reel.PlayNow(AwardsResult.Parse(Net.ResultText));
 			return "replayed the last quota's awards";
@@ -41,7 +41,7 @@ internal static class MenuHooks
 			// with no picks counts as none.
 			return text ?? ((Last() == null) ? "no quota met yet this run" : null);
 		}, "only you see it");
-		MenuApi.Button("Crew Awards", "Stop the reel", () =>
+		MenuApi.Button(Tab, "Stop the reel", () =>
 		{
 			Reel.Stop();
 			return "stopped the reel";
@@ -50,12 +50,12 @@ internal static class MenuHooks
 		Switch("Reel on my HUD", Plugin.ReelOnHud);
 		Switch("Plaque on the ship wall", Plugin.ShowPlaque);
 		Switch("Final awards when fired", Plugin.ShowFinal);
-		MenuApi.Toggle("Crew Awards", "Log the quota tally", () => Plugin.LogTally.Value, delegate(bool on)
+		MenuApi.Toggle(Tab, "Log the quota tally", () => Plugin.LogTally.Value, delegate(bool on)
 		{
 			Plugin.LogTally.Value = on;
 			return "tally log " + (on ? "on" : "off");
 		}, refresh: false, leftOrEither: false, null, "Testing > LogTally: writes the tally to the BepInEx log each day (the AWARDS DEBUG text); saved in the config");
-		HolidayShared.HolidayMenu.Register("Crew Awards", Plugin.Christmas);
+		HolidayShared.HolidayMenu.Register(Tab, Plugin.Christmas);
 		// The tuning settings are registered last, and any exception from them is swallowed, so
 		// the buttons and toggles above stay registered.
 		try
@@ -72,15 +72,15 @@ internal static class MenuHooks
 	{
 		MenuApi.Tuning(delegate
 		{
-			MenuApi.Setting("Crew Awards", Plugin.ReelDelay, "Reel delay (s)", refresh: false, "after the quota is met; yours alone");
-			MenuApi.Setting("Crew Awards", Plugin.SoundVolume, "Sound volume", refresh: false, "yours alone");
+			MenuApi.Setting(Tab, Plugin.ReelDelay, "Reel delay (s)", refresh: false, "after the quota is met; yours alone");
+			MenuApi.Setting(Tab, Plugin.SoundVolume, "Sound volume", refresh: false, "yours alone");
 		});
 	}
 
 	private static string Blocked()
 	{
-		StartOfRound instance = StartOfRound.Instance;
-		if (instance == null || instance.localPlayerController == null)
+		StartOfRound s = StartOfRound.Instance;
+		if (s == null || s.localPlayerController == null)
 		{
 			return "not in a game";
 		}
@@ -90,8 +90,8 @@ internal static class MenuHooks
 	private static AwardsResult Last()
 	{
 		// An empty stored text is treated as no result without parsing it.
-		AwardsResult awardsResult = (string.IsNullOrEmpty(Net.ResultText) ? null : AwardsResult.Parse(Net.ResultText));
-		return (awardsResult != null && awardsResult.Picks.Count > 0) ? awardsResult : null;
+		AwardsResult result = (string.IsNullOrEmpty(Net.ResultText) ? null : AwardsResult.Parse(Net.ResultText));
+		return (result != null && result.Picks.Count > 0) ? result : null;
 	}
 
 	/// <summary>
@@ -99,7 +99,7 @@ internal static class MenuHooks
 	/// </summary>
 	private static void Switch(string label, ConfigEntry<bool> e)
 	{
-		MenuApi.Toggle("Crew Awards", label, () => e.Value, delegate(bool on)
+		MenuApi.Toggle(Tab, label, () => e.Value, delegate(bool on)
 		{
 			e.Value = on;
 			return label + ": " + (on ? "on" : "off");
@@ -111,15 +111,15 @@ internal static class MenuHooks
 		// Names of everyone controlled or dead, padded with fixed names up to four. With no
 		// players, all four fixed names are used. With four or more players, none are added, and
 		// only the first four are picked below.
-		List<string> list = StartOfRound.Instance.allPlayerScripts.Where((PlayerControllerB p) => p != null && (p.isPlayerControlled || p.isPlayerDead)).Select((PlayerControllerB p) => p.playerUsername).ToList();
-		string[] array = new string[4] { "Alex", "Jo", "Sam", "Riley" };
-		int num = 0;
-		while (list.Count < 4)
+		List<string> names = StartOfRound.Instance.allPlayerScripts.Where((PlayerControllerB p) => p != null && (p.isPlayerControlled || p.isPlayerDead)).Select((PlayerControllerB p) => p.playerUsername).ToList();
+		string[] fill = new string[4] { "Alex", "Jo", "Sam", "Riley" };
+		int next = 0;
+		while (names.Count < 4)
 		{
-			list.Add(array[num]);
-			num++;
+			names.Add(fill[next]);
+			next++;
 		}
-		AwardsResult awardsResult = new AwardsResult
+		AwardsResult result = new AwardsResult
 		{
 			QuotaIndex = 2,
 			Closed = "met",
@@ -129,21 +129,21 @@ internal static class MenuHooks
 			Collected = 1240
 		};
 		// Adds one single-winner pick with the given award id and value.
-		void P(string id, string who, double v)
+		void Add(string id, string who, double v)
 		{
-			awardsResult.Picks.Add(new AwardPick
+			result.Picks.Add(new AwardPick
 			{
 				Id = id,
 				Names = { who },
 				Value = v
 			});
 		}
-		P("employee", list[0], 1860.0);
-		P("hardhat", list[1], 410.0);
-		P("frequentflier", list[2], 3.0);
-		P("shipscat", list[3], 1860.0);
-		P("marathon", list[1], 6200.0);
-		P("butterfingers", list[2], 420.0);
-		return awardsResult;
+		Add("employee", names[0], 1860.0);
+		Add("hardhat", names[1], 410.0);
+		Add("frequentflier", names[2], 3.0);
+		Add("shipscat", names[3], 1860.0);
+		Add("marathon", names[1], 6200.0);
+		Add("butterfingers", names[2], 420.0);
+		return result;
 	}
 }

@@ -14,15 +14,15 @@ using UnityEngine;
 
 namespace CrewAwards
 {
-    [BepInPlugin("zenlebex.lethalcompany.crewawards", "CrewAwards", "0.1.6")]
-    [BepInDependency("zenlebex.lethalcompany.modmenu", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInPlugin(PluginInfo.Guid, PluginInfo.Name, PluginInfo.Version)]
+    [BepInDependency(MenuHooks.ModMenuGuid, BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
     {
         /// <summary>
         /// Uses the same ID as the plugin GUID, and PatchAll below applies every patch class in the
         /// assembly under it.
         /// </summary>
-        private readonly Harmony _harmony = new("zenlebex.lethalcompany.crewawards");
+        private readonly Harmony _harmony = new(PluginInfo.Guid);
 
         internal static ManualLogSource Log;
         internal static ConfigEntry<bool> LogTally;
@@ -46,7 +46,7 @@ namespace CrewAwards
             ShowPlaque = Config.Bind("Awards", "ShowPlaque", true, "Put the Employee of the Quota plaque on the ship wall until the next quota.");
             ShowFinal = Config.Bind("Awards", "ShowFinalAwards", true, "Show the Final awards for the whole run on the game-over screen when the crew is fired.");
             SoundVolume = Config.Bind("Awards", "SoundVolume", 1f, new ConfigDescription("Volume of the reel's jingle, card dings and Christmas sleigh bells (0 = off).", new AcceptableValueRange<float>(0f, 1f)));
-            Christmas = new Holiday(Config, Logger, "CrewAwards");
+            Christmas = new Holiday(Config, Logger, PluginInfo.Name);
             // Xmas.OnChanged is subscribed here, so it runs on every change the holiday helper
             // raises from now on.
             Christmas.Changed += Xmas.OnChanged;
@@ -54,7 +54,7 @@ namespace CrewAwards
             _harmony.PatchAll(typeof(Plugin).Assembly);
             // The menu is only a soft dependency, so the add-on loads without it, and the menu
             // hooks are registered only when the menu plugin is in the chainloader.
-            if (Chainloader.PluginInfos.ContainsKey("zenlebex.lethalcompany.modmenu")) MenuHooks.Register();
+            if (Chainloader.PluginInfos.ContainsKey(MenuHooks.ModMenuGuid)) MenuHooks.Register();
 
             var go = new GameObject("CrewAwards.Runner");
             // DontDestroyOnLoad keeps the runner alive across scene loads, and HideAndDontSave
@@ -62,7 +62,7 @@ namespace CrewAwards
             DontDestroyOnLoad(go);
             go.hideFlags = HideFlags.HideAndDontSave;
             go.AddComponent<Runner>();
-            Log.LogInfo("CrewAwards 0.1.6 loaded.");
+            Log.LogInfo(PluginInfo.Name + " " + PluginInfo.Version + " loaded.");
         }
     }
 }
