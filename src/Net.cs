@@ -122,7 +122,7 @@ namespace CrewAwards
 
             using (var w = new FastBufferWriter(8, Allocator.Temp))
             {
-                NM.CustomMessagingManager.SendNamedMessage(Hello, 0ul, w, NetworkDelivery.ReliableSequenced);
+                NM.CustomMessagingManager.SendNamedMessage(Hello, NetworkManager.ServerClientId, w, NetworkDelivery.ReliableSequenced);
                 _helloSent = true;
             }
         }
@@ -133,7 +133,7 @@ namespace CrewAwards
             if (IsHost)
             {
                 var gnm = GameNetworkManager.Instance;
-                Host.OnDayTally(0ul, gnm != null ? gnm.localPlayerController : null, v);
+                Host.OnDayTally(NetworkManager.ServerClientId, gnm != null ? gnm.localPlayerController : null, v);
                 return;
             }
 
@@ -142,7 +142,7 @@ namespace CrewAwards
                 w.WriteValueSafe(DayVersion);
                 w.WriteValueSafe((byte)v.Length);
                 foreach (var value in v) w.WriteValueSafe(value);
-                NM.CustomMessagingManager.SendNamedMessage(Day, 0ul, w, NetworkDelivery.ReliableSequenced);
+                NM.CustomMessagingManager.SendNamedMessage(Day, NetworkManager.ServerClientId, w, NetworkDelivery.ReliableSequenced);
             }
         }
 
@@ -152,19 +152,19 @@ namespace CrewAwards
         {
             if (!IsHost) return;
             foreach (var cid in NM.ConnectedClientsIds)
-                if (cid != 0ul && Host.Modded.Contains(cid)) SendTallyTo(cid);
+                if (cid != NetworkManager.ServerClientId && Host.Modded.Contains(cid)) SendTallyTo(cid);
         }
 
         internal static void BroadcastAwards(bool live)
         {
             if (!IsHost) return;
             foreach (var cid in NM.ConnectedClientsIds)
-                if (cid != 0ul && Host.Modded.Contains(cid)) SendAwardsTo(cid, live);
+                if (cid != NetworkManager.ServerClientId && Host.Modded.Contains(cid)) SendAwardsTo(cid, live);
         }
 
         private static void SendAwardsTo(ulong cid, bool live)
         {
-            if (!IsHost || cid == 0ul) return;
+            if (!IsHost || cid == NetworkManager.ServerClientId) return;
             using (var w = new FastBufferWriter(1024, Allocator.Temp, 65536))
             {
                 w.WriteValueSafe(Host.LastResult ?? "");
@@ -176,7 +176,7 @@ namespace CrewAwards
 
         private static void SendTallyTo(ulong cid)
         {
-            if (!IsHost || cid == 0ul) return;
+            if (!IsHost || cid == NetworkManager.ServerClientId) return;
             string live = Host.Live?.Serialize() ?? "";
             string last = Host.Last?.Serialize() ?? "";
             using (var w = new FastBufferWriter(1024, Allocator.Temp, 65536))
