@@ -99,7 +99,7 @@ internal static class Xmas
             // Result returns at once here because the task has run to completion. The clip is made
             // on the main thread, and the task is dropped so this happens only once.
             var s = _bellTask.Result;
-            _bells = AudioClip.Create("CrewAwards.SleighBells", s.Length, 1, 44100, false);
+            _bells = AudioClip.Create("CrewAwards.SleighBells", s.Length, 1, XmasArt.Rate, false);
             _bells.SetData(s, 0);
             _bellTask = null;
             return _bells;
@@ -136,7 +136,7 @@ internal static class Xmas
     {
         if (_content == null) return;
         var on = On;
-        _content.localScale = on ? new Vector3(.93f, .93f, 1f) : Vector3.one; // a touch smaller, for the headroom above
+        _content.localScale = on ? new Vector3(XmasArt.Inset, XmasArt.Inset, 1f) : Vector3.one; // a touch smaller, for the headroom above
         if (on)
         {
             Prepare();
@@ -166,7 +166,7 @@ internal static class Xmas
             // The worker's bytes are alpha values only, and each becomes a white pixel of that
             // alpha, so the array must hold exactly 256 × 64 values.
             for (int i = 0; i < px.Length; i++) px[i] = new Color32(255, 255, 255, f[i]);
-            _flakeTex = new Texture2D(256, 64, TextureFormat.RGBA32, true) { name = "CrewAwards.Flakes", wrapMode = TextureWrapMode.Clamp };
+            _flakeTex = new Texture2D(XmasArt.FlakeCell * XmasArt.FlakeKinds, XmasArt.FlakeCell, TextureFormat.RGBA32, true) { name = "CrewAwards.Flakes", wrapMode = TextureWrapMode.Clamp };
             _flakeTex.SetPixels32(px);
             _flakeTex.Apply(true, true); // mips on, and unreadable
         }
@@ -187,7 +187,7 @@ internal static class Xmas
         }
         var img = _tinsel.GetComponent<RawImage>();
         // Set once, when the garland arrives; on later frames it is already in place.
-        if (_tinselTex != null && img.texture != (Texture)_tinselTex)
+        if (_tinselTex != null && img.texture != _tinselTex)
         {
             img.texture = _tinselTex;
             img.enabled = true; // off until the garland is there: without a texture it would draw a white sheet
@@ -214,9 +214,9 @@ internal static class Xmas
         // Each SetSiblingIndex pushes later siblings down. The back layer at i moves the content
         // to i+1, the front goes to i+2 and the garland to i+3, so they draw as back snow, reels,
         // front snow, garland.
-        _back = Snow(canvas, "SnowBack", 0, 90);
+        _back = Snow(canvas, "SnowBack", 0, XmasArt.BackFlakes);
         _back.transform.SetSiblingIndex(i);
-        _front = Snow(canvas, "SnowFront", 90, 16);
+        _front = Snow(canvas, "SnowFront", XmasArt.BackFlakes, XmasArt.FrontFlakes);
         _front.transform.SetSiblingIndex(i + 2);
         _tinsel = new GameObject("Tinsel", typeof(RectTransform), typeof(RawImage));
         _tinsel.transform.SetParent(canvas, false);
@@ -225,7 +225,7 @@ internal static class Xmas
         var img = _tinsel.GetComponent<RawImage>();
         img.raycastTarget = false;
         img.enabled = false;
-        foreach (var g in new[] { _back, _front, _tinsel }) Reel.SetLayer(g.transform, 5); // the UI layer
+        foreach (var g in new[] { _back, _front, _tinsel }) Reel.SetLayer(g.transform); // the UI layer
     }
 
     private static GameObject Snow(Transform canvas, string name, int first, int count)
@@ -276,7 +276,7 @@ internal sealed class XmasSnow : MaskableGraphic
         float scale = r.width / 1280f; // laid out on a 1280-wide field, scaled to this one
         // Real time is used, so the snow keeps falling when the game's time scale is changed.
         float now = Time.realtimeSinceStartup;
-        const float sheet = 1f / 4; // four frames across the sheet
+        const float sheet = 1f / XmasArt.FlakeKinds; // four frames across the sheet
         for (int k = 0; k < Count; k++)
         {
             XmasArt.Flake(First + k, now, r.height / scale, out float fx, out float fy, out float dia, out float ang, out float puff, out int frame);

@@ -298,10 +298,10 @@ namespace CrewAwards
             // Indices at or above BackFlakes take a fixed look: the blur shape, size 22 to 35,
             // speed 62 to 86 and alpha 0.3 to 0.46. Below it, z from 0 to 1 drives size, speed and
             // alpha together, and the power of 1.4 makes low z more common.
-            bool back = i >= BackFlakes;
-            float z = back ? 1 : (float)Math.Pow(Hash(i, 1), 1.4); // nearer ones are fewer, larger and faster
-            float speed = back ? 62 + 24 * Hash(i, 2) : 20 + 34 * z + 8 * Hash(i, 2);
-            size = back ? 22 + 13 * Hash(i, 3) : 9 + 15 * z;
+            bool front = i >= BackFlakes;
+            float z = front ? 1 : (float)Math.Pow(Hash(i, 1), 1.4); // nearer ones are fewer, larger and faster
+            float speed = front ? 62 + 24 * Hash(i, 2) : 20 + 34 * z + 8 * Hash(i, 2);
+            size = front ? 22 + 13 * Hash(i, 3) : 9 + 15 * z;
 
             float sky = H + 60;
             // Fall position wraps every sky = H+60 units, so y runs from -30 to H+30 and a flake
@@ -320,10 +320,10 @@ namespace CrewAwards
             // Each flake starts at its own angle ph and spins at up to 0.6 radians a second in
             // either direction.
             turn = ph + t * (Hash(i, 8) - .5f) * 1.2f;
-            alpha = back ? .3f + .16f * Hash(i, 9) : .38f + .47f * z;
+            alpha = front ? .3f + .16f * Hash(i, 9) : .38f + .47f * z;
             // Below BackFlakes, flakes with z above 0.55 are stars 60 percent of the time, and the
             // rest split evenly between the disc and the clump.
-            kind = back ? 3 : z > .55f && Hash(i, 10) < .6f ? 2 : Hash(i, 11) < .5f ? 0 : 1;
+            kind = front ? 3 : z > .55f && Hash(i, 10) < .6f ? 2 : Hash(i, 11) < .5f ? 0 : 1;
         }
 
         // Six chimes, each three strikes of decaying partials at a random pitch, then
