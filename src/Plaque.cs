@@ -240,16 +240,16 @@ namespace CrewAwards
                 basis = ms.mesh.sharedMaterials.Where((m, i) => i != ms.materialIndex && m != null && m.shader != null && m.shader.name.Contains("Lit") && !m.shader.name.Contains("Unlit")).FirstOrDefault();
             // Falls back in order: a copy of that material, then HDRP/Lit, then the screen
             // material.
-            Material m2 = basis != null ? new Material(basis) : (Shader.Find("HDRP/Lit") is Shader s && s != null ? new Material(s) : new Material(ms.onScreenMat));
-            m2.name = "CrewAwards.PlaqueFrame";
+            Material mat = basis != null ? new Material(basis) : (Shader.Find("HDRP/Lit") is Shader s && s != null ? new Material(s) : new Material(ms.onScreenMat));
+            mat.name = "CrewAwards.PlaqueFrame";
             Color c = new Color(0.55f, 0.40f, 0.17f);
             // Each property is checked first because different shaders name colour, metal and
             // smoothness differently.
-            if (m2.HasProperty("_BaseColor")) m2.SetColor("_BaseColor", c);
-            if (m2.HasProperty("_Color")) m2.SetColor("_Color", c);
-            if (m2.HasProperty("_Metallic")) m2.SetFloat("_Metallic", 0.6f);
-            if (m2.HasProperty("_Smoothness")) m2.SetFloat("_Smoothness", 0.45f);
-            return m2;
+            if (mat.HasProperty("_BaseColor")) mat.SetColor("_BaseColor", c);
+            if (mat.HasProperty("_Color")) mat.SetColor("_Color", c);
+            if (mat.HasProperty("_Metallic")) mat.SetFloat("_Metallic", 0.6f);
+            if (mat.HasProperty("_Smoothness")) mat.SetFloat("_Smoothness", 0.45f);
+            return mat;
         }
 
         private static Material FaceMat(ManualCameraRenderer ms, Texture2D tex)
@@ -306,7 +306,7 @@ namespace CrewAwards
             canvas.planeDistance = 1f;
             var scaler = cgo.AddComponent<CanvasScaler>();
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            scaler.referenceResolution = new Vector2(640, 480);
+            scaler.referenceResolution = new Vector2(TW, TH);
             Transform root = cgo.transform;
             Color gold = new Color(0.93f, 0.74f, 0.36f);
             Color cream = new Color(1f, 0.93f, 0.78f);

@@ -403,9 +403,9 @@ internal static class Reel
         _title = Text(ct, "Title", font, 54, Amber, TextAlignmentOptions.TopLeft, new(0, 0.5f), new(450, 150), new(790, 70), autoSize: true, minSize: 30);
         _name = Text(ct, "Name", font, 150, Amber, TextAlignmentOptions.TopLeft, new(0, 0.5f), new(450, 70), new(790, 180), autoSize: true, minSize: 50);
         _stat = Text(ct, "Stat", font, 42, Amber, TextAlignmentOptions.TopLeft, new(0, 0.5f), new(452, -120), new(790, 58), autoSize: true, minSize: 26);
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Awards.MaxCards; i++)
         {
-            var d = Img(ct, "Dot" + i, Amber, new(1, 0), new(1, 0), new(0.5f, 0.5f), new(-40 - (6 - i) * 40 + 12, 48), new(26, 26));
+            var d = Img(ct, "Dot" + i, Amber, new(1, 0), new(1, 0), new(0.5f, 0.5f), new(-40 - (Awards.MaxCards - i) * 40 + 12, 48), new(26, 26));
             d.sprite = RingSprite;
             Dots.Add(d);
         }
@@ -414,7 +414,7 @@ internal static class Reel
         _summary = new("Summary", typeof(RectTransform)) { layer = Layer };
         _summary.transform.SetParent(t, false);
         Stretch((RectTransform)_summary.transform);
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Awards.MaxCards; i++)
         {
             int col = i % 2, row = i / 2;
             var g = new GameObject("Cell" + i, typeof(RectTransform)) { layer = Layer };
