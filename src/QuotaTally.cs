@@ -102,7 +102,7 @@ internal sealed class QuotaTally
         var head = lines[0].Split('|');
         // Empty text, fewer than four header fields or any version other than the current one
         // gives null; a badly formed number in the header throws from int.Parse.
-        if (head.Length < 4 || head[0] != "CA" + Version.ToString()) return null; // another format: not read
+        if (head.Length < 4 || head[0] != "CA" + Version) return null; // another format: not read
         var t = new QuotaTally { QuotaIndex = int.Parse(head[1], CultureInfo.InvariantCulture),
                                 Days = int.Parse(head[2], CultureInfo.InvariantCulture), Closed = head[3] };
         for (int i = 1; i < lines.Length; i++)

@@ -59,8 +59,8 @@ internal static class Sound
     {
         // The setting multiplies each cue's base level: the jingle at .80 with a setting of .5
         // plays at .40. A setting of zero plays nothing and counts nothing.
-        var vol2 = vol * Plugin.SoundVolume.Value;
-        if (vol2 <= 0 || clip == null) return false;
+        var level = vol * Plugin.SoundVolume.Value;
+        if (level <= 0 || clip == null) return false;
 
         var s = StartOfRound.Instance;
         var map = s != null ? s.mapScreen : null;
@@ -84,14 +84,14 @@ internal static class Sound
             // was last on. The explicit position that follows puts it at the middle of the screen.
             _src.transform.SetParent(map.mesh.transform, false); // the screen
             _src.transform.position = map.mesh.bounds.center; // center, not the origin pivot
-            _src.PlayOneShot(clip, vol2);
+            _src.PlayOneShot(clip, level);
             return true;
         }
 
         // UI audio: on it the sound plays for this player and nobody else.
         var h = HUDManager.Instance;
         if (h == null || h.UIAudio == null) return false; // unplayed: counting this one would make the log claim it was heard
-        h.UIAudio.PlayOneShot(clip, vol2);
+        h.UIAudio.PlayOneShot(clip, level);
         return true;
     }
 
@@ -138,7 +138,7 @@ internal static class Sound
     {
         // The held top note starts at .44 s and lasts 1.2 s, so it ends at 1.64 s, inside the
         // buffer.
-        float[] b = new float[74970]; // 1.7 s
+        float[] b = new float[(int)(1.7f * Rate)];
         Note(b,  0f, 392.00f, .40f, .50f, 7f);
         Note(b,  .14f, 523.25f, .40f, .50f, 7f);
         Note(b,  .28f, 659.25f, .40f, .50f, 7f);
